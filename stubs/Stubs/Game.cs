@@ -54,8 +54,8 @@ public class ItemDrop : MonoBehaviour
 
         public enum ItemType
         {
-            Material = 1,
-            Utility = 18
+            Material,
+            Utility
         }
 
         public class SharedData
@@ -130,8 +130,8 @@ public class MessageHud
 
     public enum MessageType
     {
-        TopLeft = 1,
-        Center = 2
+        TopLeft,
+        Center
     }
 
     public void ShowMessage(MessageType type, string text) => Console.WriteLine($"[{type} message] {text}");

@@ -129,7 +129,7 @@ namespace UnityEngine
 
     public enum TextureFormat
     {
-        RGBA32 = 4
+        RGBA32
     }
 
     public sealed class Texture2D : Object
@@ -147,10 +147,8 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; } = null!;
-        public Rect rect { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new() { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new() { texture = texture };
     }
 
     public static class Time
