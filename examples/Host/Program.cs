@@ -74,8 +74,11 @@ while ((line = Console.ReadLine()) != null)
             {
                 Console.WriteLine($"No button '{label}' is shown.");
             }
+            else
+            {
+                button.onClick.Invoke();
+            }
 
-            button?.onClick.Invoke();
             break;
         case "wait":
             Time.time += Number(words[1]);
@@ -97,10 +100,10 @@ while ((line = Console.ReadLine()) != null)
         Console.WriteLine($"Player moved to {player.transform.position}.");
     }
 
-    if (Menu() != menu)
+    string shown = Menu();
+    if (shown != menu)
     {
-        menu = Menu();
-        Console.WriteLine(menu);
+        Console.WriteLine(menu = shown);
     }
 }
 
@@ -114,6 +117,5 @@ IEnumerable<GameObject> Children(GameObject parent) =>
 IEnumerable<GameObject> Buttons() =>
     Children(GUIManager.CustomGUIFront!).Where(root => root.activeSelf).SelectMany(Children);
 
-string Menu() => Buttons().Any()
-    ? $"Menu: {string.Join(" | ", Buttons().Select(b => b.name))} (game input {(GUIManager.IsInputBlocked ? "blocked" : "free")})"
-    : $"Menu closed (game input {(GUIManager.IsInputBlocked ? "blocked" : "free")})";
+string Menu() => (Buttons().Any() ? $"Menu: {string.Join(" | ", Buttons().Select(b => b.name))}" : "Menu closed") +
+    $" (game input {(GUIManager.IsInputBlocked ? "blocked" : "free")})";

@@ -55,14 +55,15 @@ public sealed class HearthstoneTests
 
     private static GameObject? Menu => GUIManager.CustomGUIFront!.transform.childCount > 0 ? GUIManager.CustomGUIFront.transform.GetChild(0).gameObject : null;
 
-    private static string[] Labels => Menu is { activeSelf: true } menu
-        ? Enumerable.Range(0, menu.transform.childCount).Select(i => menu.transform.GetChild(i).gameObject.name).ToArray()
-        : Array.Empty<string>();
+    private static GameObject[] Buttons => Menu is { activeSelf: true } menu
+        ? Enumerable.Range(0, menu.transform.childCount).Select(i => menu.transform.GetChild(i).gameObject).ToArray()
+        : Array.Empty<GameObject>();
+
+    private static string[] Labels => Buttons.Select(b => b.name).ToArray();
 
     private static void Use(ItemDrop.ItemData item, Humanoid? user = null) => (user ?? Player).UseItem(new Inventory(), item, false);
 
-    private static void Click(string label) => Enumerable.Range(0, Menu!.transform.childCount)
-        .Select(i => Menu.transform.GetChild(i)).Single(b => b.gameObject.name == label).GetComponent<Button>()!.onClick.Invoke();
+    private static void Click(string label) => Buttons.Single(b => b.name == label).GetComponent<Button>()!.onClick.Invoke();
 
     private static void UseAndClick(params string[] labels)
     {
