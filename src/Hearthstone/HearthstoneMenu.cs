@@ -87,7 +87,7 @@ internal sealed class HearthstoneMenu
             // Copied per iteration so each button's callback keeps its own target.
             OnlinePlayerTarget selectedTarget = target;
             AddButton($"Teleport to {target.Name}", y, () => CloseAfter(() => hearthstoneService.TeleportToPlayer(requester, selectedTarget)));
-            // Players are listed from 90 downward; five or more reach -120 and overlap Back.
+            // Players are listed from 90 downward, 60 apart; Back goes below the last of them.
             y -= 60f;
         }
 
@@ -96,7 +96,7 @@ internal sealed class HearthstoneMenu
             AddButton("No other players online", 30f, () => ShowMainMenu(requester));
         }
 
-        AddButton("Back", -120f, () => ShowMainMenu(requester));
+        AddButton("Back", System.Math.Min(y, -120f), () => ShowMainMenu(requester));
     }
 
     private void AddButton(string label, float y, UnityEngine.Events.UnityAction action)

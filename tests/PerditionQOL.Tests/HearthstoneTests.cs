@@ -157,8 +157,16 @@ public sealed class HearthstoneTests
         ZNet.instance!.m_peers.Add(new ZNetPeer { m_playerID = 3, m_playerName = " " });
         var bob = new ZNetPeer { m_playerID = 2, m_playerName = "Bob", m_refPos = new Vector3(50, 0, -20) };
         ZNet.instance.m_peers.Add(bob);
+        foreach (string name in new[] { "Ann", "Cid", "Dag" })
+        {
+            ZNet.instance.m_peers.Add(new ZNetPeer { m_playerID = 4, m_playerName = name });
+        }
+
         UseAndClick("Teleport to Player");
-        Assert.Equal(new[] { "Teleport to Bob", "Back" }, Labels);
+        Assert.Equal(new[] { "Teleport to Bob", "Teleport to Ann", "Teleport to Cid", "Teleport to Dag", "Back" }, Labels);
+        // Listed top down, each at least a 48-pixel button below the one before.
+        float[] ys = Buttons.Select(b => ((RectTransform)b.transform).anchoredPosition.y).ToArray();
+        Assert.All(ys.Zip(ys.Skip(1)), pair => Assert.True(pair.First - pair.Second >= 48f));
 
         bob.m_refPos = new Vector3(60, 0, -30);
         Click("Teleport to Bob");
