@@ -16,7 +16,7 @@ internal static class HearthstoneInteraction
     {
         Service = service;
         Menu = menu;
-        new Harmony("com.perdition.qol").PatchAll(typeof(HearthstoneInteraction).Assembly);
+        new Harmony(Plugin.Guid).PatchAll(typeof(HearthstoneInteraction).Assembly);
         Plugin.Log.LogInfo("Registered Hearthstone item-use hook on Humanoid.UseItem.");
     }
 
