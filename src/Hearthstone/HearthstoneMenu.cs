@@ -84,9 +84,7 @@ internal sealed class HearthstoneMenu
 
         foreach (OnlinePlayerTarget target in players)
         {
-            // Copied per iteration so each button's callback keeps its own target.
-            OnlinePlayerTarget selectedTarget = target;
-            AddButton($"Teleport to {target.Name}", y, () => CloseAfter(() => hearthstoneService.TeleportToPlayer(requester, selectedTarget)));
+            AddButton($"Teleport to {target.Name}", y, () => CloseAfter(() => hearthstoneService.TeleportToPlayer(requester, target)));
             // Players are listed from 90 downward, 60 apart; Back goes below the last of them.
             y -= 60f;
         }
